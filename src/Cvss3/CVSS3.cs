@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Numerics;
+using Privobex.Security.Scoring.Metrics;
 
 namespace Privobex.Security.Scoring.Cvss3;
 

@@ -293,6 +293,16 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
         return Math.Round(scoreMax, 1);
     }
 
+    /// <summary>
+    /// The higher of two neighbour scores; a missing one (null) gives way to the other.
+    /// </summary>
+    private static decimal? Max(decimal? a, decimal? b) => a is null ? b : b is null ? a : Math.Max(a.Value, b.Value);
+
+    /// <summary>
+    /// The drop from a score to a neighbour's score, or null when the neighbour has none.
+    /// </summary>
+    private static T? Sub<T>(T a, T? b) where T : struct, System.Numerics.ISubtractionOperators<T, T, T> => b is null ? null : a - b.Value;
+
 
     public static CVSS4 Parse(ReadOnlySpan<char> s)
     {
