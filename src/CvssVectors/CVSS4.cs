@@ -290,7 +290,7 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
             scoreMax = 10;
         }
 
-        return Math.Round(scoreMax, 1);
+        return Math.Round(scoreMax, 1, MidpointRounding.AwayFromZero);
     }
 
     /// <summary>
