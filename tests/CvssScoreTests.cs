@@ -1,40 +1,19 @@
-using Privobex.Security.Scoring;
-
 namespace Privobex.Security.Scoring.Tests;
 
 public class CvssScoreTests
 {
-    [Fact]
-    public void Cvss31VectorScoresAndFormatsBack()
+    [Theory]
+    [InlineData("CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H", 9.8, "Critical", 3.1)]
+    [InlineData("AV:N/AC:L/Au:N/C:P/I:P/A:P", 7.5, "High", 2)]
+    [InlineData("CVSS:4.0/AV:N/AC:L/AT:N/PR:N/UI:N/VC:H/VI:H/VA:H/SC:N/SI:N/SA:N", 9.3, "Critical", 4.0)]
+    public void VectorScoresAndFormatsBack(string vector, decimal baseScore, string severity, decimal version)
     {
-        const string vector = "CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H";
         var score = CvssScore.Parse(vector);
 
-        Assert.Equal(9.8m, score.BaseScore);
-        Assert.Equal("Critical", score.BaseSeverity);
-        Assert.Equal(3.1m, score.Version);
+        Assert.Equal(baseScore, score.BaseScore);
+        Assert.Equal(severity, score.BaseSeverity);
+        Assert.Equal(version, score.Version);
         Assert.Equal(vector, score.ToString());
-    }
-
-    [Fact]
-    public void Cvss2VectorScores()
-    {
-        var score = CvssScore.Parse("AV:N/AC:L/Au:N/C:P/I:P/A:P");
-
-        Assert.Equal(7.5m, score.BaseScore);
-        Assert.Equal("High", score.BaseSeverity);
-        Assert.Equal(2m, score.Version);
-        Assert.Equal("AV:N/AC:L/Au:N/C:P/I:P/A:P", score.ToString());
-    }
-
-    [Fact]
-    public void Cvss4VectorScores()
-    {
-        var score = CvssScore.Parse("CVSS:4.0/AV:N/AC:L/AT:N/PR:N/UI:N/VC:H/VI:H/VA:H/SC:N/SI:N/SA:N");
-
-        Assert.Equal(9.3m, score.BaseScore);
-        Assert.Equal("Critical", score.BaseSeverity);
-        Assert.Equal(4.0m, score.Version);
     }
 
     [Fact]
