@@ -60,6 +60,13 @@ public class CvssScoreTests
         Assert.Equal(severity, score.BaseSeverity);
     }
 
+    [Fact]
+    public void ScoresUnderOneAreLow()
+    {
+        Assert.Equal("Low", CvssVectors.CVSS4.GetQualitativeSeverity(0.5m));
+        Assert.Equal("Low", Cvss3.CVSS3.GetQualitativeSeverity(0.5m));
+    }
+
     [Theory]
     [InlineData("CVSS:3.1/AV:N/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H/A:H")]
     [InlineData("CVSS:3.1/AV:N/AC:L/PR:N/UI:N/S:U/C:H/I:H")]

@@ -427,11 +427,10 @@ public readonly record struct CVSS3 : ICvssVector<CVSS3>
     }
 
     /// <summary>
-    /// The cast truncates toward zero before matching, so 3.9 maps to Low and 0.5 maps to None.
-    /// Scores from 10 up to just under 11 map to Critical, and anything at or beyond 11, or at or
-    /// below -1, falls to "Unknown".
+    /// The score is matched as it is, so 3.9 and 0.5 map to Low. Anything below 0 or above 10
+    /// falls to "Unknown".
     /// </summary>
-    public static string GetQualitativeSeverity(decimal score) => (int)score switch
+    public static string GetQualitativeSeverity(decimal score) => score switch
     {
         0 => "None",
         > 0 and < 4 => "Low",

@@ -490,8 +490,8 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
             value = 10;
         }
 
-        // Decimal Math.Round uses banker's rounding, so 4.25 becomes 4.2.
-        return Math.Round(value, 1);
+        // Halves round away from zero, so 4.25 becomes 4.3.
+        return Math.Round(value, 1, MidpointRounding.AwayFromZero);
     }  
     
     /// <summary>
@@ -763,18 +763,17 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
     }
 
     /// <summary>
-    /// The band is chosen on the truncated integer part. For example, 3.9 truncates to 3 and rates
-    /// Low, and 0.5 truncates to 0 and rates None.
+    /// The band is chosen on the score itself. For example, 3.9 rates Low, and 0.5 rates Low too.
     /// </summary>
     public static string GetQualitativeSeverity(decimal score)
     {
-        return ((int)score) switch
+        return score switch
         {
             < 0 => "Unknown",
             0 => "None",
-            <= 3 => "Low",
-            <= 6 => "Medium",
-            <= 8 => "High",
+            < 4 => "Low",
+            < 7 => "Medium",
+            < 9 => "High",
             <= 10 => "Critical",
             _ => "Unknown",
         };

@@ -437,7 +437,7 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
     }
 
     public static string GetQualitativeSeverity(decimal score)
-        => (int)score switch
+        => score switch
         {
             < 0 => "Unknown",
             0 => "None",
