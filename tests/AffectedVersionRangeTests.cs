@@ -18,6 +18,7 @@ public class AffectedVersionRangeTests
         Assert.Equal(plain, range.ToString());
         Assert.Equal(described, range.ToString("D"));
         Assert.Equal(commaSeparated, range.ToString("C"));
+        Assert.Equal($"{plain} {described}", $"{range} {range:D}");
     }
 
     [Fact]
@@ -48,5 +49,9 @@ public class AffectedVersionRangeTests
     public void ThreeOperatorsAreRejected()
     {
         Assert.Throws<ArgumentException>(() => AffectedVersionRange.Parse(">1 <2 <3"));
+        Assert.False(TryParse<AffectedVersionRange>(">1 <2 <3", out _));
+        Assert.False(TryParse<AffectedVersionRange>(">1 2", out _));
     }
+
+    private static bool TryParse<T>(string s, out T result) where T : IParsable<T> => T.TryParse(s, null, out result!);
 }

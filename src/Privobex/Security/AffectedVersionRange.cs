@@ -154,10 +154,10 @@ public readonly partial struct AffectedVersionRange : IParsable<AffectedVersionR
                     destination2 = destination2[sep.Length..];
                 }
 
-                // Each item is followed by a separator, including the last. Only whitespace is
-                // trimmed here, so a trailing "," or "|" can remain in `charsWritten`.
+                // Each item is followed by a separator, including the last, which is left out of
+                // `charsWritten`.
                 var destSlice = destination[..(destination.Length - destination2.Length)];
-                charsWritten = destSlice.TrimEnd().Length;
+                charsWritten = destSlice.TrimEnd().TrimEnd(commaSep ? '|' : ',').Length;
                 return true;
             case AffectedVersionRange[] asIavmArray:
                 var destination3 = destination;
@@ -174,7 +174,7 @@ public readonly partial struct AffectedVersionRange : IParsable<AffectedVersionR
                 }
 
                 var destSlice2 = destination[..(destination.Length - destination3.Length)];
-                charsWritten = destSlice2.TrimEnd().Length;
+                charsWritten = destSlice2.TrimEnd().TrimEnd(commaSep ? '|' : ',').Length;
                 return true;
         }
 
@@ -304,10 +304,18 @@ public readonly partial struct AffectedVersionRange : IParsable<AffectedVersionR
     static AffectedVersionRange IParsable<AffectedVersionRange>.Parse(string s, IFormatProvider? provider) => Parse(s);
     static bool IParsable<AffectedVersionRange>.TryParse(string? s, IFormatProvider? provider, out AffectedVersionRange result)
     {
-        // Parse never reports failure for a non-empty string. A bad operator string can still
-        // throw from ParseOne.
-        result = Parse(s!);
-        return true;
+        // Parse never reports failure for a non-empty string, but a bad operator string throws
+        // from ParseOne.
+        try
+        {
+            result = Parse(s!);
+            return true;
+        }
+        catch (ArgumentException)
+        {
+            result = default;
+            return false;
+        }
     }
 
     private sealed class SingleVulnerabilityVersionRange(bool exclusiveMin, string? minVersion, bool exclusiveMax, string? maxVersion) : ISpanFormattable
