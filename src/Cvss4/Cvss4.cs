@@ -1166,7 +1166,7 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
         };
     }
 
-    private static ExploitMaturityMetric ParseExplotMaturityMetric(char value)
+    private static ExploitMaturityMetric ParseExploitMaturityMetric(char value)
     {
         return value switch
         {

@@ -140,7 +140,7 @@ public readonly partial record struct CVSS4
             if (!match.Success)
                 throw new FormatException();
 
-            var e = ParseExplotMaturityMetric(match.Groups[1].ValueSpan[0]);
+            var e = ParseExploitMaturityMetric(match.Groups[1].ValueSpan[0]);
 
             return new Eq5Vector(e);
         }

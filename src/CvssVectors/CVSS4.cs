@@ -775,7 +775,7 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
         'H' => RequirementsMetric.High,
         _ => throw new FormatException()
     };
-    private static ExploitMaturityMetric ParseExplotMaturityMetric(char value) => value switch
+    private static ExploitMaturityMetric ParseExploitMaturityMetric(char value) => value switch
     {
         'A' => ExploitMaturityMetric.Attacked,
         'P' => ExploitMaturityMetric.ProofOfConcept,

@@ -17,7 +17,7 @@ readonly partial record struct CVSS4
             if (!m.Success)
                 throw new FormatException();
 
-            var e = ParseExplotMaturityMetric(m.Groups[1].ValueSpan[0]);
+            var e = ParseExploitMaturityMetric(m.Groups[1].ValueSpan[0]);
 
             return new Eq5Vector(e);
         }

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace Privobex.Security.Scoring.CvssVectors;
 
 /// <summary>
-/// A vector of the Equalivant Classes.
+/// A vector of the Equivalent Classes.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Pack = 1)]
 internal readonly record struct EquivalentClassVector(byte eq1, byte eq2, byte eq3, byte eq4, byte eq5, byte eq6)
