@@ -162,13 +162,13 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
     public decimal CalculateBaseScore()
     {
         // Zero impact on every vulnerable and subsequent system scores 0 regardless of
-        // exploitability. This relies on the zero value of Metric meaning None.
-        if (this.VulnerableSystemConfidentiality == 0 &&
-            this.VulnerableSystemIntegrity == 0 &&
-            this.VulnerableSystemAvailability == 0 &&
-            this.SubsequentSystemConfidentiality == 0 &&
-            this.SubsequentSystemIntegrity == 0 &&
-            this.SubsequentSystemAvailability == 0)
+        // exploitability.
+        if (this.VulnerableSystemConfidentiality == Metric.None &&
+            this.VulnerableSystemIntegrity == Metric.None &&
+            this.VulnerableSystemAvailability == Metric.None &&
+            this.SubsequentSystemConfidentiality == Metric.None &&
+            this.SubsequentSystemIntegrity == Metric.None &&
+            this.SubsequentSystemAvailability == Metric.None)
         {
             return 0m;
         }

@@ -67,7 +67,7 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
     {
         // if impact is 0 return 0
         if ((this.VulnerableSystemConfidentiality | this.VulnerableSystemIntegrity | this.VulnerableSystemAvailability
-                | this.SubsequentSystemConfidentiality | this.SubsequentSystemIntegrity | this.SubsequentSystemAvailability) == 0)
+                | this.SubsequentSystemConfidentiality | this.SubsequentSystemIntegrity | this.SubsequentSystemAvailability) == Metric.None)
         {
             return 0m;
         }
@@ -677,11 +677,9 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
 
     private EquivalentClassVector GetEquivalentClassVector()
     {
-        var cvss = this;
-
         // EQ1 represents the Attack Vector, Privileges Required and User Interaction.
         // Here we go into a level of determining EQ1.
-        var eq1 = cvss switch
+        var eq1 = this switch
         {
             { AttackVector: AttackVectorMetric.Network, PrivilegesRequired: Metric.None, UserInteraction: UserInteractionMetric.None } => (byte)0,
             { AttackVector: AttackVectorMetric.Network } => (byte)1,
@@ -692,9 +690,9 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
         // EQ2 represents the Attack Complexity and Attack Requirements.
         // Here we go into a level of determining EQ2.
         // EQ2 has two levels: AC:L/AT:N and {AC:H|AT:P}/AT:{N|P}
-        var eq2 = (cvss.AttackComplexity, cvss.AttackRequirements) switch
+        var eq2 = (this.AttackComplexity, this.AttackRequirements) switch
         {
-            { AttackComplexity: 0, AttackRequirements: 0 } => (byte)0,
+            { AttackComplexity: AttackComplexityMetric.Low, AttackRequirements: AttackRequirementsMetric.None } => (byte)0,
             _ => (byte)1,
         };
 
@@ -704,8 +702,8 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
         // They also deal with Vulnerable System Safety Impact metrics within the corresponding EQ3 or EQ6 Metric Groups,
         // highlighting the criticality of these metrics to the overall score.
         // Here we go into a level of determining EQ3 and EQ6.
-        // The Impact Metrics cvss: Confidentiality, Integrity, Availability.
-        var eq3 = cvss switch
+        // The Impact Metrics are: Confidentiality, Integrity, Availability.
+        var eq3 = this switch
         {
             { VulnerableSystemConfidentiality: Metric.High, VulnerableSystemIntegrity: Metric.High } => (byte)0,
             { VulnerableSystemConfidentiality: Metric.High } or { VulnerableSystemIntegrity: Metric.High } or { VulnerableSystemAvailability: Metric.High } => (byte)1,
@@ -714,7 +712,7 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
 
         // EQ4 represents the Impact Metrics for the Subsequent System.
         // Here we go into a level of determining EQ4.
-        var eq4 = cvss switch
+        var eq4 = this switch
         {
             { SubsequentSystemConfidentiality: Metric.High } or { SubsequentSystemIntegrity: Metric.High } or { SubsequentSystemAvailability: Metric.High } => (byte)1,
             _ => (byte)2,
@@ -724,7 +722,7 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
         var eq5 = (byte)0;
         // EQ6 is 0 when some vulnerable-system impact is High and its requirement is High or
         // missing, so an unset requirement scores as High.
-        var eq5Eq3Eq6 = cvss switch
+        var eq6 = this switch
         {
             { VulnerableSystemConfidentiality: Metric.High, ConfidentialityRequirements: RequirementsMetric.High or null } or { VulnerableSystemIntegrity: Metric.High, IntegrityRequirements: RequirementsMetric.High or null } or { VulnerableSystemAvailability: Metric.High, AvailabilityRequirements: RequirementsMetric.High or null } => (byte)0,
             _ => (byte)1,
@@ -737,7 +735,7 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
             Eq3 = eq3,
             Eq4 = eq4,
             Eq5 = eq5,
-            Eq6 = eq5Eq3Eq6,
+            Eq6 = eq6,
         };
     }
 

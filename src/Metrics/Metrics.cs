@@ -2,24 +2,18 @@ namespace Privobex.Security.Scoring.Metrics;
 
 /// <summary>
 /// An impact or privilege level; None must stay 0, since CVSS4 tests the OR of its impacts against
-/// 0 and compares impacts by this order.
+/// None and compares impacts by this order.
 /// </summary>
 public enum Metric { None, Low, High }
 
 public enum AttackVectorMetric { Network, Adjacent, Local, Physical }
 
-/// <summary>
-/// Low must stay 0; the CVSS4 EQ2 pattern matches on 0.
-/// </summary>
 public enum AttackComplexityMetric { Low, High }
 
 public enum UserInteractionMetric { None, Required, Active }
 
 public enum ScopeMetric { Unchanged, Changed }
 
-/// <summary>
-/// None must stay 0; the CVSS4 EQ2 pattern matches on 0.
-/// </summary>
 public enum AttackRequirementsMetric { None, Present }
 
 public enum RequirementsMetric { Low, Medium, High }
