@@ -27,100 +27,99 @@ public sealed class PvrsCategory
     /// </summary>
     private int Calculate()
     {
-        var PVRS5Flag = 10;
-        // A null score gives category 1; the null-conditional checks below are then always reached
-        // with a score.
+        var category5Score = 10;
+        // A null score gives category 1.
         if (this.CvssScore == null)
             return 1;
-        var PVRS0 = 3;
-        var PVRS1 = 2;
+        var externalCategory = 3;
+        var internalCategory = 2;
 
-        if (this.CvssScore?.AttackVector != AttackVectorMetric.Network)
+        if (this.CvssScore.AttackVector != AttackVectorMetric.Network)
         {
-            PVRS0--;
-            PVRS0--;
-            PVRS1--;
-        }
-
-        if (this.CvssScore?.PrivilegesRequired == Metric.High)
-        {
-            PVRS0--;
-            PVRS1--;
-        }
-        else if (this.CvssScore?.PrivilegesRequired == Metric.Low)
-        {
-            PVRS1--;
+            externalCategory--;
+            externalCategory--;
+            internalCategory--;
         }
 
-        if (this.CvssScore?.AttackComplexity == AttackComplexityMetric.High)
+        if (this.CvssScore.PrivilegesRequired == Metric.High)
         {
-            PVRS0--;
-            PVRS1--;
+            externalCategory--;
+            internalCategory--;
         }
-        else if (this.CvssScore?.UserInteraction == UserInteractionMetric.Required)
+        else if (this.CvssScore.PrivilegesRequired == Metric.Low)
         {
-            PVRS0--;
-            PVRS1--;
-        }
-
-        if (this.CvssScore?.Scope == ScopeMetric.Changed)
-        {
-            PVRS0++;
-            PVRS1++;
+            internalCategory--;
         }
 
-        if (this.CvssScore?.Integrity == Metric.High && this.CvssScore?.Confidentiality == Metric.High)
+        if (this.CvssScore.AttackComplexity == AttackComplexityMetric.High)
         {
-            PVRS0++;
-            PVRS1++;
+            externalCategory--;
+            internalCategory--;
         }
-        else if (this.CvssScore?.Integrity == Metric.None && this.CvssScore?.Confidentiality == Metric.None)
+        else if (this.CvssScore.UserInteraction == UserInteractionMetric.Required)
         {
-            PVRS0--;
-            PVRS1--;
+            externalCategory--;
+            internalCategory--;
+        }
+
+        if (this.CvssScore.Scope == ScopeMetric.Changed)
+        {
+            externalCategory++;
+            internalCategory++;
+        }
+
+        if (this.CvssScore.Integrity == Metric.High && this.CvssScore.Confidentiality == Metric.High)
+        {
+            externalCategory++;
+            internalCategory++;
+        }
+        else if (this.CvssScore.Integrity == Metric.None && this.CvssScore.Confidentiality == Metric.None)
+        {
+            externalCategory--;
+            internalCategory--;
         }
 
         // Each impact that is not None is weighed by the profile's tolerance: Acceptable lowers by
         // one, Unacceptable raises by one, and any other level leaves the values as they are.
-        if (this.CvssScore?.Availability != Metric.None)
+        if (this.CvssScore.Availability != Metric.None)
         {
             if (this.RiskProfile.AvailabilitySensitivity == RiskLevel.Acceptable)
             {
-                PVRS0--;
-                PVRS1--;
+                externalCategory--;
+                internalCategory--;
             }
             else if (this.RiskProfile.AvailabilitySensitivity == RiskLevel.Unacceptable)
             {
-                PVRS0++;
-                PVRS1++;
+                externalCategory++;
+                internalCategory++;
             }
         }
 
-        if (this.CvssScore?.Integrity != Metric.None)
+        if (this.CvssScore.Integrity != Metric.None)
         {
             if (this.RiskProfile.IntegritySensitivity == RiskLevel.Acceptable)
             {
-                PVRS0--;
-                PVRS1--;
+                externalCategory--;
+                internalCategory--;
             }
             else if (this.RiskProfile.IntegritySensitivity == RiskLevel.Unacceptable)
             {
-                PVRS0++;
-                PVRS1++;
+                externalCategory++;
+                internalCategory++;
             }
         }
 
-        if (this.CvssScore?.Confidentiality != Metric.None)
+        if (this.CvssScore.Confidentiality != Metric.None)
         {
             if (this.RiskProfile.ConfidentialitySensitivity == RiskLevel.Acceptable)
             {
-                PVRS0--;
-                PVRS1--;
+                externalCategory--;
+                internalCategory--;
             }
             else if (this.RiskProfile.ConfidentialitySensitivity == RiskLevel.Unacceptable)
             {
-                PVRS0++;
-                PVRS1++;
+                externalCategory++;
+                internalCategory++;
             }
         }
 
@@ -129,36 +128,36 @@ public sealed class PvrsCategory
         {
             if (CWEs.Contains("CWE-79") || CWEs.Contains("CWE-352"))
             {
-                PVRS0--;
-                PVRS1--;
+                externalCategory--;
+                internalCategory--;
             }
         }
 
         // Category 5 needs the most severe network vector and must not be marked ineligible; a
         // null eligibility still qualifies. Otherwise any value of 5 or more is capped at 4.
-        if (PVRS0 >= 5)
+        if (externalCategory >= 5)
         {
-            PVRS0 = this.CvssScore?.Integrity == Metric.High && this.CvssScore?.Confidentiality == Metric.High && this.CvssScore?.Scope == ScopeMetric.Changed && this.CvssScore?.AttackComplexity == AttackComplexityMetric.Low && this.CvssScore?.UserInteraction == UserInteractionMetric.None && this.CvssScore?.PrivilegesRequired == Metric.None && this.CvssScore?.AttackVector == AttackVectorMetric.Network && this.Category5Eligible != false ? 5 : 4;
+            externalCategory = this.CvssScore.Integrity == Metric.High && this.CvssScore.Confidentiality == Metric.High && this.CvssScore.Scope == ScopeMetric.Changed && this.CvssScore.AttackComplexity == AttackComplexityMetric.Low && this.CvssScore.UserInteraction == UserInteractionMetric.None && this.CvssScore.PrivilegesRequired == Metric.None && this.CvssScore.AttackVector == AttackVectorMetric.Network && this.Category5Eligible != false ? 5 : 4;
         }
-        else if (PVRS0 < 1)
+        else if (externalCategory < 1)
         {
-            PVRS0 = 1;
+            externalCategory = 1;
         }
 
         // Category 5 also needs a base score of exactly 10.
-        if (PVRS0 == 5 && this.CvssScore?.BaseScore != PVRS5Flag)
-            PVRS0 = 4;
+        if (externalCategory == 5 && this.CvssScore.BaseScore != category5Score)
+            externalCategory = 4;
 
-        if (PVRS1 > 4)
+        if (internalCategory > 4)
         {
-            PVRS1 = 4;
+            internalCategory = 4;
         }
-        else if (PVRS1 < 1)
+        else if (internalCategory < 1)
         {
-            PVRS1 = 1;
+            internalCategory = 1;
         }
 
         // External exposure uses the 1–5 scale; every other exposure uses the 1–4 scale.
-        return RiskProfile.NetworkExposure == NetworkExposure.External ? PVRS0 : PVRS1;
+        return RiskProfile.NetworkExposure == NetworkExposure.External ? externalCategory : internalCategory;
     }
 }
