@@ -69,10 +69,10 @@ public readonly partial struct AffectedVersionRange : IParsable<AffectedVersionR
             var match = RangeRegex().Match(trimmed);
             if (match.Success)
             {
-                var lowInclusiveExclusive = match.Groups[1].ValueSpan.Equals("(", StringComparison.Ordinal);
+                var minExclusive = match.Groups[1].ValueSpan.Equals("(", StringComparison.Ordinal);
                 var min = match.Groups[2].Value;
                 var max = min;
-                var maxInclusiveExclusive = false;
+                var maxExclusive = false;
                 // With both groups present, "[1.0,2.0)" gives min "1.0" inclusive and max "2.0"
                 // exclusive.
                 if (match.Groups[3].Success) // preferred (\d.\d, \d.\d)
@@ -84,9 +84,9 @@ public readonly partial struct AffectedVersionRange : IParsable<AffectedVersionR
                     max = null;
 
                 if (match.Groups[4].Success)
-                    maxInclusiveExclusive = match.Groups[4].ValueSpan.Equals(")", StringComparison.Ordinal);
+                    maxExclusive = match.Groups[4].ValueSpan.Equals(")", StringComparison.Ordinal);
 
-                ranges.Add(new SingleVulnerabilityVersionRange(lowInclusiveExclusive, min, maxInclusiveExclusive, max));
+                ranges.Add(new SingleVulnerabilityVersionRange(minExclusive, min, maxExclusive, max));
 
                 // The leading comma must be removed before trimming again, or the next call would
                 // reach the else branch and see an empty first item.
@@ -126,10 +126,10 @@ public readonly partial struct AffectedVersionRange : IParsable<AffectedVersionR
             case null:
                 // "D" and "C" forms write "(all)". Every other format writes "*". Parse accepts
                 // both back.
-                var defaultContentType = dash || commaSep ? "(all)" : "*";
-                if (!defaultContentType.TryCopyTo(destination))
+                var allText = dash || commaSep ? "(all)" : "*";
+                if (!allText.TryCopyTo(destination))
                     return false;
-                charsWritten = defaultContentType.Length;
+                charsWritten = allText.Length;
                 return true;
             case string asString:
                 if (!asString.TryCopyTo(destination))
@@ -159,9 +159,9 @@ public readonly partial struct AffectedVersionRange : IParsable<AffectedVersionR
                 var destSlice = destination[..(destination.Length - destination2.Length)];
                 charsWritten = destSlice.TrimEnd().TrimEnd(commaSep ? '|' : ',').Length;
                 return true;
-            case AffectedVersionRange[] asIavmArray:
+            case AffectedVersionRange[] asAffectedArray:
                 var destination3 = destination;
-                foreach (var item in asIavmArray)
+                foreach (var item in asAffectedArray)
                 {
                     if (!item.TryFormat(destination3, out var n, format, provider))
                         return false;
@@ -221,7 +221,7 @@ public readonly partial struct AffectedVersionRange : IParsable<AffectedVersionR
         string asString => [asString],
         SingleVulnerabilityVersionRange asVuln => [asVuln.ToString()],
         SingleVulnerabilityVersionRange[] asVulnArray => [.. asVulnArray.Select(av => av.ToString())],
-        AffectedVersionRange[] asIavmArray => [.. asIavmArray.Select(av => av.ToString())],
+        AffectedVersionRange[] asAffectedArray => [.. asAffectedArray.Select(av => av.ToString())],
         _ => [],
     };
     public string? ToSingleVersionString() => this.data switch
