@@ -172,17 +172,17 @@ public readonly record struct CVSS3 : ICvssVector<CVSS3>
 
         // The PrivilegesRequired weight depends on Scope, so both values are passed. Low and High
         // weigh more when scope is Changed.
-        decimal adjustedMetrics = 8.22M * Constants.AttackVector.Get(this.AttackVector) * Constants.AttackComplexity.Get(this.AttackComplexity) * Constants.PrivilegesRequired.Get(this.PrivilegesRequired, this.Scope) * Constants.UserInteraction.Get(this.UserInteraction);
+        decimal exploitability = 8.22M * Constants.AttackVector.Get(this.AttackVector) * Constants.AttackComplexity.Get(this.AttackComplexity) * Constants.PrivilegesRequired.Get(this.PrivilegesRequired, this.Scope) * Constants.UserInteraction.Get(this.UserInteraction);
 
-        decimal rounder = adjustedImpact + adjustedMetrics;
+        decimal baseScore = adjustedImpact + exploitability;
         // The 1.08 factor is applied before the cap at 10, so a changed-scope sum above about 9.26
         // always ends at 10.
         if (this.Scope == ScopeMetric.Changed)
-            rounder *= 1.08M;
+            baseScore *= 1.08M;
 
-        rounder = Math.Min(rounder, 10M);
+        baseScore = Math.Min(baseScore, 10M);
         // Rounds up to one decimal rather than to nearest: 4.01 becomes 4.1, and 4.0 stays 4.0.
-        return Math.Ceiling(rounder * 10M) / 10M;
+        return Math.Ceiling(baseScore * 10M) / 10M;
     }
 
     /// <summary>
