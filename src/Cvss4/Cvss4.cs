@@ -268,20 +268,20 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
 
         // The per-metric distances live outside the loop so the values of the accepted candidate
         // survive the break. If no candidate is fully dominated, the last partial values remain.
-        decimal eq1Diffs = default,
-            eq2Diffs = default,
-            eq3Diffs = default,
-            eq4Diffs = default,
-            eq5Diffs = default,
-            eq6Diffs = default,
-            eq7Diffs = default,
-            eq8Diffs = default,
-            eq9Diffs = default,
-            eq10Diffs = default,
-            eq11Diffs = default,
-            eq12Diffs = default,
-            eq13Diffs = default,
-            eq14Diffs = default;
+        decimal distanceAV = default,
+            distancePR = default,
+            distanceUI = default,
+            distanceAC = default,
+            distanceAT = default,
+            distanceVC = default,
+            distanceVI = default,
+            distanceVA = default,
+            distanceSC = default,
+            distanceSI = default,
+            distanceSA = default,
+            distanceCR = default,
+            distanceIR = default,
+            distanceAR = default;
 
         // find the max vector that current vector will be diff against
         foreach (var maxVector in maxVectors)
@@ -289,101 +289,101 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
             // Each diff is this vector's severity distance below the candidate's, in steps of 0.1.
             // A negative diff means the candidate is not at or above this vector on that metric,
             // so the next candidate is tried.
-            eq1Diffs = GetMetricLevel_AV(this.AttackVector) -
-                       GetMetricLevel_AV(maxVector.AttackVector);
-            if (eq1Diffs < 0)
+            distanceAV = GetMetricLevel_AV(this.AttackVector) -
+                         GetMetricLevel_AV(maxVector.AttackVector);
+            if (distanceAV < 0)
             {
                 continue;
             }
 
-            eq2Diffs = GetMetricLevel_PR(this.PrivilegesRequired) -
-                       GetMetricLevel_PR(maxVector.PrivilegesRequired);
-            if (eq2Diffs < 0)
+            distancePR = GetMetricLevel_PR(this.PrivilegesRequired) -
+                         GetMetricLevel_PR(maxVector.PrivilegesRequired);
+            if (distancePR < 0)
             {
                 continue;
             }
 
-            eq3Diffs = GetMetricLevel_UI(this.UserInteraction) -
-                       GetMetricLevel_UI(maxVector.UserInteraction);
-            if (eq3Diffs < 0)
+            distanceUI = GetMetricLevel_UI(this.UserInteraction) -
+                         GetMetricLevel_UI(maxVector.UserInteraction);
+            if (distanceUI < 0)
             {
                 continue;
             }
 
-            eq4Diffs = GetMetricLevel_AC(this.AttackComplexity) -
-                       GetMetricLevel_AC(maxVector.AttackComplexity);
-            if (eq4Diffs < 0)
+            distanceAC = GetMetricLevel_AC(this.AttackComplexity) -
+                         GetMetricLevel_AC(maxVector.AttackComplexity);
+            if (distanceAC < 0)
             {
                 continue;
             }
 
-            eq5Diffs = GetMetricLevel_AT(this.AttackRequirements) -
-                       GetMetricLevel_AT(maxVector.AttackRequirements);
-            if (eq5Diffs < 0)
+            distanceAT = GetMetricLevel_AT(this.AttackRequirements) -
+                         GetMetricLevel_AT(maxVector.AttackRequirements);
+            if (distanceAT < 0)
             {
                 continue;
             }
 
-            eq6Diffs = GetMetricLevel_VC_VI_VA(this.VulnerableSystemConfidentiality) -
-                       GetMetricLevel_VC_VI_VA(maxVector.VulnerableSystemConfidentiality);
-            if (eq6Diffs < 0)
+            distanceVC = GetMetricLevel_VC_VI_VA(this.VulnerableSystemConfidentiality) -
+                         GetMetricLevel_VC_VI_VA(maxVector.VulnerableSystemConfidentiality);
+            if (distanceVC < 0)
             {
                 continue;
             }
 
-            eq7Diffs = GetMetricLevel_VC_VI_VA(this.VulnerableSystemIntegrity) -
-                       GetMetricLevel_VC_VI_VA(maxVector.VulnerableSystemIntegrity);
-            if (eq7Diffs < 0)
+            distanceVI = GetMetricLevel_VC_VI_VA(this.VulnerableSystemIntegrity) -
+                         GetMetricLevel_VC_VI_VA(maxVector.VulnerableSystemIntegrity);
+            if (distanceVI < 0)
             {
                 continue;
             }
 
-            eq8Diffs = GetMetricLevel_VC_VI_VA(this.VulnerableSystemAvailability) -
-                       GetMetricLevel_VC_VI_VA(maxVector.VulnerableSystemAvailability);
-            if (eq8Diffs < 0)
+            distanceVA = GetMetricLevel_VC_VI_VA(this.VulnerableSystemAvailability) -
+                         GetMetricLevel_VC_VI_VA(maxVector.VulnerableSystemAvailability);
+            if (distanceVA < 0)
             {
                 continue;
             }
 
-            eq9Diffs = GetMetricLevel_SC_SI_SA(this.SubsequentSystemConfidentiality) -
-                       GetMetricLevel_SC_SI_SA(maxVector.SubsequentSystemConfidentiality);
-            if (eq9Diffs < 0)
+            distanceSC = GetMetricLevel_SC_SI_SA(this.SubsequentSystemConfidentiality) -
+                         GetMetricLevel_SC_SI_SA(maxVector.SubsequentSystemConfidentiality);
+            if (distanceSC < 0)
             {
                 continue;
             }
 
-            eq10Diffs = GetMetricLevel_SC_SI_SA(this.SubsequentSystemIntegrity) -
-                       GetMetricLevel_SC_SI_SA(maxVector.SubsequentSystemIntegrity);
-            if (eq10Diffs < 0)
+            distanceSI = GetMetricLevel_SC_SI_SA(this.SubsequentSystemIntegrity) -
+                         GetMetricLevel_SC_SI_SA(maxVector.SubsequentSystemIntegrity);
+            if (distanceSI < 0)
             {
                 continue;
             }
 
-            eq11Diffs = GetMetricLevel_SC_SI_SA(this.SubsequentSystemAvailability) -
-                       GetMetricLevel_SC_SI_SA(maxVector.SubsequentSystemAvailability);
-            if (eq11Diffs < 0)
+            distanceSA = GetMetricLevel_SC_SI_SA(this.SubsequentSystemAvailability) -
+                         GetMetricLevel_SC_SI_SA(maxVector.SubsequentSystemAvailability);
+            if (distanceSA < 0)
             {
                 continue;
             }
 
             // Absent requirements count as High on both sides, matching how EQ6 is classified.
-            eq12Diffs = GetMetricLevel_CR_IR_AR(this.ConfidentialityRequirements ?? RequirementsMetric.High) -
-                        GetMetricLevel_CR_IR_AR(maxVector.ConfidentialityRequirements ?? RequirementsMetric.High);
-            if (eq12Diffs < 0)
+            distanceCR = GetMetricLevel_CR_IR_AR(this.ConfidentialityRequirements ?? RequirementsMetric.High) -
+                         GetMetricLevel_CR_IR_AR(maxVector.ConfidentialityRequirements ?? RequirementsMetric.High);
+            if (distanceCR < 0)
             {
                 continue;
             }
 
-            eq13Diffs = GetMetricLevel_CR_IR_AR(this.IntegrityRequirements ?? RequirementsMetric.High) -
-                        GetMetricLevel_CR_IR_AR(maxVector.IntegrityRequirements ?? RequirementsMetric.High);
-            if (eq13Diffs < 0)
+            distanceIR = GetMetricLevel_CR_IR_AR(this.IntegrityRequirements ?? RequirementsMetric.High) -
+                         GetMetricLevel_CR_IR_AR(maxVector.IntegrityRequirements ?? RequirementsMetric.High);
+            if (distanceIR < 0)
             {
                 continue;
             }
 
-            eq14Diffs = GetMetricLevel_CR_IR_AR(this.AvailabilityRequirements ?? RequirementsMetric.High) -
-                        GetMetricLevel_CR_IR_AR(maxVector.AvailabilityRequirements ?? RequirementsMetric.High);
-            if (eq14Diffs < 0)
+            distanceAR = GetMetricLevel_CR_IR_AR(this.AvailabilityRequirements ?? RequirementsMetric.High) -
+                         GetMetricLevel_CR_IR_AR(maxVector.AvailabilityRequirements ?? RequirementsMetric.High);
+            if (distanceAR < 0)
             {
                 continue;
             }
@@ -394,14 +394,14 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
 
         // Distances are summed per group. For example, AV:A with PR:L against AV:N/PR:N/UI:N gives
         // 0.1 + 0.1 + 0 = 0.2. The requirement diffs are added into the EQ3 sum.
-        var eq1 = eq1Diffs + eq2Diffs + eq3Diffs;
-        var eq2 = eq4Diffs + eq5Diffs;
-        var eq3 = eq6Diffs + eq7Diffs + eq8Diffs + eq12Diffs + eq13Diffs + eq14Diffs;
-        var eq4 = eq9Diffs + eq10Diffs + eq11Diffs;
+        var eq1 = distanceAV + distancePR + distanceUI;
+        var eq2 = distanceAC + distanceAT;
+        var eq3 = distanceVC + distanceVI + distanceVA + distanceCR + distanceIR + distanceAR;
+        var eq4 = distanceSC + distanceSI + distanceSA;
 
         // This converts a class's maximal depth (a count of steps) into the same 0.1 units used by
         // the distances.
-        var maxDepthFloat = 0.1M;
+        var stepSize = 0.1M;
 
         // A null here means the lower class does not exist, and that term is left out of the mean.
         var eq1next_low = eq1NextLowerLookup != null ? value - eq1NextLowerLookup : null;
@@ -414,18 +414,18 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
 
         // A level with no known depth turns into 0 here. Dividing by it would throw, which is only
         // safe while every reachable level has a non-null depth.
-        var eq1MaxDepth = GetMaxSeverity_Eq1(mac.Eq1).GetValueOrDefault() * maxDepthFloat;
-        var eq2MaxDepth = GetMaxSeverity_Eq2(mac.Eq2).GetValueOrDefault() * maxDepthFloat;
-        var eq3eq6MaxDepth = GetMaxSeverity_Eq3_Eq6(mac.Eq3, mac.Eq6).GetValueOrDefault() * maxDepthFloat;
-        var eq4MaxDepth = GetMaxSeverity_Eq4(mac.Eq4).GetValueOrDefault() * maxDepthFloat;
+        var eq1MaxDepth = GetMaxSeverity_Eq1(mac.Eq1).GetValueOrDefault() * stepSize;
+        var eq2MaxDepth = GetMaxSeverity_Eq2(mac.Eq2).GetValueOrDefault() * stepSize;
+        var eq3eq6MaxDepth = GetMaxSeverity_Eq3_Eq6(mac.Eq3, mac.Eq6).GetValueOrDefault() * stepSize;
+        var eq4MaxDepth = GetMaxSeverity_Eq4(mac.Eq4).GetValueOrDefault() * stepSize;
 
         // Counts the equivalence groups that have a lower neighbour. The mean step is divided by
         // this count.
-        var normal = 0;
+        var lowerNeighbourCount = 0;
 
         if (eq1next_low != null)
         {
-            normal++;
+            lowerNeighbourCount++;
             // This is the fraction of the class's depth already used. For example, a distance of
             // 0.2 in a class of depth 4 gives 0.2 / 0.4 = 0.5 of the available drop.
             eq1_step = eq1 / eq1MaxDepth;
@@ -433,32 +433,32 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
 
         if (eq2next_low != null)
         {
-            normal++;
+            lowerNeighbourCount++;
             eq2_step = eq2 / eq2MaxDepth;
         }
 
         if (eq3eq6next_low != null)
         {
-            normal++;
+            lowerNeighbourCount++;
             eq3eq6_step = eq3 / eq3eq6MaxDepth;
         }
 
         if (eq4next_low != null)
         {
-            normal++;
+            lowerNeighbourCount++;
             eq4_step = eq4 / eq4MaxDepth;
         }
 
         if (eq5next_low != null)
         {
-            normal++;
+            lowerNeighbourCount++;
             // EQ5 is counted in the mean but contributes no distance, which dilutes the other
             // steps.
             eq5_step = 0;
         }
 
         decimal meanStep;
-        if (normal == 0)
+        if (lowerNeighbourCount == 0)
         {
             // no lower equivalence class exists, so nothing is subtracted
             meanStep = 0;
@@ -473,13 +473,13 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
                        + (eq4next_low * eq4_step).GetValueOrDefault()
                        + (eq5next_low * eq5_step).GetValueOrDefault();
 
-            meanStep /= normal;
+            meanStep /= lowerNeighbourCount;
         }
 
-        // Step 8 - subtract mean step from initial score
+        // Subtract the mean step from the initial score
         value -= meanStep;
 
-        // Step 9 - clamp to floor/ceiling of 0.0/10.0
+        // Clamp to the floor/ceiling of 0.0/10.0
         if (value < 0)
         {
             value = 0;
@@ -499,28 +499,21 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
     /// </summary>
     private static decimal? GetMaxSeverity_Eq1(int n)
     {
-        var n_0 = 1;
-        var n_1 = 4;
-        var n_2 = 5;
-
         return n switch
         {
-            0 => n_0,
-            1 => n_1,
-            2 => n_2,
+            0 => 1,
+            1 => 4,
+            2 => 5,
             _ => null
         };
     }
 
     private static decimal? GetMaxSeverity_Eq2(int n)
     {
-        var n_0 = 1;
-        var n_1 = 2;
-
         return n switch
         {
-            0 => n_0,
-            1 => n_1,
+            0 => 1,
+            1 => 2,
             _ => null
         };
     }
@@ -530,38 +523,26 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
     /// </summary>
     private static decimal? GetMaxSeverity_Eq3_Eq6(int n, int m)
     {
-        var n_0_m_0 = 7;
-        var n_0_m_1 = 6;
-        var n_1_m_0 = 8;
-        var n_1_m_1 = 8;
-        var n_2_m_0 = null as decimal?;
-        var n_2_m_1 = 10;
-        var n_2_m_2 = null as decimal?;
-
         return (n, m) switch
         {
-            (0, 0) => n_0_m_0,
-            (0, 1) => n_0_m_1,
-            (1, 0) => n_1_m_0,
-            (1, 1) => n_1_m_1,
-            (2, 0) => n_2_m_0,
-            (2, 1) => n_2_m_1,
-            (2, 2) => n_2_m_2,
+            (0, 0) => 7,
+            (0, 1) => 6,
+            (1, 0) => 8,
+            (1, 1) => 8,
+            (2, 0) => null,
+            (2, 1) => 10,
+            (2, 2) => null,
             _ => null
         };
     }
 
     private static decimal? GetMaxSeverity_Eq4(int n)
     {
-        var n_0 = 6;
-        var n_1 = 5;
-        var n_2 = 4;
-
         return n switch
         {
-            0 => n_0,
-            1 => n_1,
-            2 => n_2,
+            0 => 6,
+            1 => 5,
+            2 => 4,
             _ => null
         };
     }
@@ -668,7 +649,7 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
         Eq4Vector eq4,
         Eq5Vector eq5)
     {
-        var cvss = new CVSS4
+        return new CVSS4
         {
             AttackVector = eq1.AV,
             PrivilegesRequired = eq1.PR,
@@ -691,8 +672,6 @@ public readonly partial record struct CVSS4 : ICvssVector<CVSS4>
 
             ExploitMaturity = eq5.E,
         };
-
-        return cvss;
     }
 
     /// <summary>
